@@ -48,6 +48,8 @@ namespace RAMIToolbox.Logic
 
         public CommandHandlerLogic(IToolboxInfo toolbox)
         {
+            _diagMatrixType = RAMILayers.Names.ToDictionary(n => RAMILayers.DiagramType(n), n => RAMILayers.MatrixType(n));
+            _matrixTypeClearname = RAMILayers.Names.ToDictionary(n => RAMILayers.MatrixType(n), n => RAMILayers.MatrixClearname(n));
             this._dispatcher = new DispatcherWrapper();
             this.Toolbox = toolbox;
             Core = this.Toolbox.AddIn.Core;
@@ -119,7 +121,7 @@ namespace RAMIToolbox.Logic
             
         }
 
-        private bool IsCurrentDiagramOpen { get; set; }
+        private bool IsCurrentDiagramOpen { get; set; } = true;
 
         public bool IsDiagramOpen()
         {
@@ -203,6 +205,11 @@ namespace RAMIToolbox.Logic
             _commandHandlers.Add(Resources.MenuSearchComponent, new CommandItem(OnSearchComponent, IsProjectOpen, IsAlpha));
             _commandHandlers.Add(Resources.MenuChangeStepThrough, new CommandItem(this.OnMenuChangeStepThrough, null, IsAlpha));
             _commandHandlers.Add(Resources.MenuAbout, new CommandItem(OnAbout));
+            _commandHandlers.Add(Resources.MenuActivityGrouping, new CommandItem(OnActivityGrouping, null, IsAlpha));
+            _commandHandlers.Add(Resources.MenuOPCUAExport, new CommandItem(OPCUAExport, null, IsAlpha));
+            _commandHandlers.Add(Resources.MenuExportOPC, new CommandItem(OnExportOPC, null, IsAlpha));
+            _commandHandlers.Add(Resources.MenuMachineCode, new CommandItem(OnMachineCode, null, IsAlpha));
+            _commandHandlers.Add(Resources.MenuCreateAAS, new CommandItem(OnCreateAAS, null, IsAlpha));
             // Diagram-ContextMenu  commands
 
 

@@ -1,0 +1,8 @@
+using Toolbox.Core.Interfaces;
+
+namespace Toolbox.Core.Helpers
+{
+    public class DispatcherWrapper : IDispatcher
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Toolbox.Core.Interfaces
+{
+    public interface IDispatcher
+    {
+    }
+}
