@@ -30,7 +30,7 @@ namespace EAHost
         public HostForm(string path)
         {
             Text = "EA Host - " + path;
-            ClientSize = new Size(520, 640);
+            ClientSize = new Size(520, 760);
             _repository = new Repository(path) { ShowWindow = ShowAddinWindow };
             _addIn.EA_Connect(_repository);
             _addIn.EA_FileOpen(_repository);
@@ -57,7 +57,11 @@ namespace EAHost
             };
             // Add-in windows change the model too: write it back when the user comes back here.
             Activated += (s, e) => Reload();
-            FormClosing += (s, e) => _addIn.EA_FileClose(_repository);
+            FormClosing += (s, e) =>
+            {
+                _addIn.EA_FileClose(_repository);
+                _repository.Save();
+            };
             Reload();
         }
 
@@ -98,7 +102,7 @@ namespace EAHost
         {
             if (!_windows.TryGetValue(title, out Form window))
             {
-                window = _windows[title] = new Form { Text = title, ClientSize = new Size(280, 420) };
+                window = _windows[title] = new Form { Text = title, ClientSize = new Size(280, 420), StartPosition = FormStartPosition.Manual, Location = new Point(Right + 10, Top) };
                 ((Control)control).Dock = DockStyle.Fill;
                 window.Controls.Add((Control)control);
                 window.FormClosing += (s, e) =>

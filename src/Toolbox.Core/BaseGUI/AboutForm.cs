@@ -15,7 +15,7 @@ namespace Toolbox.Core.BaseGUI
             StartPosition = FormStartPosition.CenterParent;
             ClientSize = new Size(420, 220);
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
-            Controls.Add(new Label { Dock = DockStyle.Fill, Padding = new Padding(10),
+            Controls.Add(new Label { Dock = DockStyle.Fill, Padding = new Padding(10), UseMnemonic = false,
                 Text = string.Join(Environment.NewLine + Environment.NewLine, title, description, version, authors, email) });
             Controls.Add(ok);
             AcceptButton = ok;
