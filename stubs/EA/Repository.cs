@@ -3,6 +3,7 @@
 // written back by Save.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -136,7 +137,14 @@ namespace EA
             foreach (var c in x.Elements("element")) LoadElement(e.Elements, c);
         }
 
-        public void Save() => new XElement("model", Models.Items.Cast<Package>().Select(SavePackage)).Save(_path);
+        // Writes the model back to its file; false when the file holds it already.
+        public bool Save()
+        {
+            string xml = new XElement("model", Models.Items.Cast<Package>().Select(SavePackage)).ToString();
+            if (File.ReadAllText(_path) == xml) return false;
+            File.WriteAllText(_path, xml);
+            return true;
+        }
 
         private static XAttribute A(string name, object value) => new XAttribute(name, value ?? "");
 

@@ -47,9 +47,9 @@ namespace EAHost
             Controls.AddRange(new Control[] { _tree, menu, statusStrip });
             MainMenuStrip = menu;
             _tree.AfterSelect += (s, e) => _repository.Context = e.Node.Tag;
-            _tree.NodeMouseDoubleClick += (s, e) =>
+            _tree.DoubleClick += (s, e) =>
             {
-                if (e.Node.Tag is Diagram diagram)
+                if (_tree.SelectedNode?.Tag is Diagram diagram)
                 {
                     _repository.OpenDiagram(diagram.DiagramID);
                     Reload();
@@ -116,10 +116,12 @@ namespace EAHost
             window.Activate();
         }
 
-        // Writes the model back to its file and shows it again.
+        // Writes the model back to its file and shows it again where it changed.
         private void Reload()
         {
-            _repository.Save();
+            Diagram current = _repository.GetCurrentDiagram();
+            _status.Text = current == null ? "No diagram open" : $"Open diagram: {current.Name} ({current.DiagramObjects.Count} objects)";
+            if (!_repository.Save() && _tree.Nodes.Count > 0) return;
             object selected = _repository.Context;
             _tree.BeginUpdate();
             _tree.Nodes.Clear();
@@ -127,8 +129,6 @@ namespace EAHost
             _tree.ExpandAll();
             _tree.SelectedNode = Find(_tree.Nodes, selected);
             _tree.EndUpdate();
-            Diagram current = _repository.GetCurrentDiagram();
-            _status.Text = current == null ? "No diagram open" : $"Open diagram: {current.Name} ({current.DiagramObjects.Count} objects)";
         }
 
         private static TreeNode Find(TreeNodeCollection nodes, object tag)
