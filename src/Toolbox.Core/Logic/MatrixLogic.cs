@@ -38,11 +38,18 @@ namespace Toolbox.Core.Logic
         {
             foreach (DiagramObject o in repository.GetDiagramByGuid(diagramGUID).DiagramObjects)
             {
-                TaggedValue tag = repository.GetElementByID(o.ElementID).TaggedValues.GetByName(MatrixTag);
-                if (tag != null)
-                    return tag.Value;
+                string matrixType = MatrixTypeOf(repository, o.ElementID);
+                if (matrixType != null)
+                    return matrixType;
             }
             return "";
+        }
+
+        // The matrix type of a matrix cell, null for any other element.
+        private static string MatrixTypeOf(Repository repository, int elementID)
+        {
+            TaggedValue tag = repository.GetElementByID(elementID).TaggedValues.GetByName(MatrixTag);
+            return tag?.Value;
         }
 
         public static void RemoveExistingMatrixFromDiagram(Repository repository, int diagramID, string diagramGUID)
@@ -53,8 +60,7 @@ namespace Toolbox.Core.Logic
             for (short i = (short)(diagram.DiagramObjects.Count - 1); i >= 0; i--)
             {
                 DiagramObject o = diagram.DiagramObjects.GetAt(i);
-                TaggedValue tag = repository.GetElementByID(o.ElementID).TaggedValues.GetByName(MatrixTag);
-                if (tag != null && tag.Value == matrixType)
+                if (MatrixTypeOf(repository, o.ElementID) == matrixType)
                 {
                     cells.Add(o.ElementID);
                     diagram.DiagramObjects.DeleteAt(i, false);
