@@ -20,6 +20,7 @@ namespace RAMIToolbox.Tests
             string config = typeof(RAMIAddIn).Assembly.Location + ".config";
             File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), "key=\"Stability\" value=\"\\w+\"", $"key=\"Stability\" value=\"{stability}\""));
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Environment.CurrentDirectory);
             File.Copy(Path.Combine(Path.GetDirectoryName(config), "Sample.xml"), "model.xml");
             Repository = new Repository(Path.GetFullPath("model.xml"));
             AddIn = new RAMIAddIn();
@@ -37,7 +38,7 @@ namespace RAMIToolbox.Tests
 
         public Element Element(string name) => Repository.AllPackages().SelectMany(p => p.Elements.Cast<Element>()).First(e => e.Name == name);
 
-        // The file of that literal name in the working folder, as Mono reads the fixed Desktop paths.
-        public static string Desktop(string file) => @"C:\Users\user01\OneDrive - Example Org\Desktop\\" + file;
+        // Mono takes the Desktop folder from XDG_DESKTOP_DIR, here the working folder.
+        public static string Desktop(string file) => Path.GetFullPath(file);
     }
 }

@@ -48,6 +48,12 @@ namespace RAMIToolbox.Tests
             File.WriteAllText(Host.Desktop("initialize_env.py"), "n = CREATEACTUALNUMBER\norder = [CREATEORDERCOUNT]\ngroups = CREATENUMBEROFGROUPS\n");
             host.Click("Schedule Production", host.Package("Factory"));
             Assert.Equal("n = 4\norder = [[0, 1], [2], [3]]\ngroups = [2, 2, 1, 3]\n", File.ReadAllText(Host.Desktop("initialize_env.py")));
+
+            // A later run fills the placeholders again, and with no group 2 the list starts clean.
+            foreach (var name in new[] { "Milling", "Welding" })
+                host.Element(name).TaggedValues.GetByName("Group").Value = "1";
+            host.Click("Schedule Production", host.Package("Factory"));
+            Assert.Equal("n = 4\norder = [[], [0, 1, 2], [3]]\ngroups = [1, 1, 1, 3]\n", File.ReadAllText(Host.Desktop("initialize_env.py")));
         }
 
         [Fact]
@@ -75,6 +81,14 @@ namespace RAMIToolbox.Tests
             Element motor = host.Repository.GetElementByID(31);
             Assert.Equal("Motor B-1500", motor.Name);
             Assert.Equal(new[] { "1500", "2.2", "90" }, motor.TaggedValues.Cast<TaggedValue>().Select(t => t.Value));
+
+            // A power below every motor's, or no trace connector, leaves the motor as it is.
+            host.Element("Conveyor Drive").TaggedValues.GetByName("Power max (kW)").Value = "0.1";
+            host.Click("Search Component", host.Element("Conveyor Drive"));
+            host.Element("Conveyor Drive").TaggedValues.GetByName("Power max (kW)").Value = "3";
+            host.Element("Conveyor Drive").Connectors.DeleteAt(0, false);
+            host.Click("Search Component", host.Element("Conveyor Drive"));
+            Assert.Equal("Motor B-1500", motor.Name);
         }
 
         [Fact]
@@ -97,6 +111,8 @@ namespace RAMIToolbox.Tests
             var blocks = CoreElementLogic.ExtractElementsByType<IDualElement>(host.Repository, "Class", "block", null, true);
             var export = (ExportMachineCode)FormatterServices.GetUninitializedObject(typeof(ExportMachineCode));
             Assert.Equal(new[] { "PX, ", "1.6, ", ", " }, new[] { "Präfix", "Teiledicke", "Stromdichte vorwärts" }.Select(t => export.findTaggedValue(ref blocks, t)));
+            host.Element("Plating Block").TaggedValues.GetByName("Anlage").Value = "Line 2, Bay 3";
+            Assert.Equal("\"Line 2, Bay 3\", ", export.findTaggedValue(ref blocks, "Anlage"));
             Assert.Empty(CoreElementLogic.ExtractElementsByType<IDualElement>(host.Repository, "Class", "block", host.Package("Model"), false));
         }
     }

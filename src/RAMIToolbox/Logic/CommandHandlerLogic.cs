@@ -102,13 +102,14 @@ namespace RAMIToolbox.Logic
 
         private Logger Logger => Toolbox.Logger;
 
+        private static string Desktop(string file) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), file);
+
         private bool IsRepositoryOpen { get; set; } = true;
 
         public bool IsProjectOpen()
         {
-            // Reading Models is a probe; it throws when no repository is loaded. Oddly, an
-            // exception yields true, so only the flag from OnActiveRepositoryChanged can report a
-            // closed project.
+            // Reading Models is a probe; it throws when no repository is loaded, which reports the
+            // project as closed.
             try
             {
                 var test = Toolbox.AddIn.App.Repository.Models;
@@ -116,7 +117,7 @@ namespace RAMIToolbox.Logic
             }
             catch (Exception e)
             {
-                return true;
+                return false;
             }
             
         }
@@ -373,8 +374,8 @@ namespace RAMIToolbox.Logic
             }
 
             // Integer percentage, truncated. For example, 3 production operators out of 12 gives
-            // 3*100/12 = 25%. A totalop of 0 throws DivideByZeroException.
-            System.Windows.MessageBox.Show("Number of operators in the factory: " + ((prodop * 100) / totalop).ToString() + "%\nE2E production time: " + time.ToString() + " min\nEmergency Maintenance Rate: " + maintanance + "\nDowntime: " + downtime + " min");
+            // 3*100/12 = 25%. With no operators at all, the share is 0%.
+            System.Windows.MessageBox.Show("Number of operators in the factory: " + (totalop == 0 ? 0 : (prodop * 100) / totalop).ToString() + "%\nE2E production time: " + time.ToString() + " min\nEmergency Maintenance Rate: " + maintanance + "\nDowntime: " + downtime + " min");
         }
 
         void OnOptimizePrize(string parameter)
@@ -382,8 +383,8 @@ namespace RAMIToolbox.Logic
             Element selectedElement = Repository.GetContextObject();
             if (selectedElement.Stereotype == "BusinessEntity")
             {
-                // If any of the eight tags is missing, the dereference throws and nothing is
-                // shown.
+                // If any of the eight tags is missing, the dereference throws and the user is told
+                // so.
                 try
                 {
                     TaggedValue cost = selectedElement.TaggedValues.GetByName("unit_cost");
@@ -397,7 +398,10 @@ namespace RAMIToolbox.Logic
 
                     System.Windows.MessageBox.Show("Time steps in the price schedule: T = " + T.Value + "\nMaximum valid price, dollars: price_max = " + price_max.Value + "\nMinimum valid price change, dollars: price_step = " + price_step.Value + "\nIntercept in the demand function q_t: q_0 = " + q_0.Value + "\nSlope in the demand function, q_t: k = " + k.Value + "\nProduct production cost, dollars: unit_cost = " + cost.Value + "\nResponse coefficient for price increase : a_q = " + a_q.Value + "\nResponse coefficient for price decrease: b_q = " + b_q.Value); 
                 }
-                catch { }
+                catch
+                {
+                    System.Windows.MessageBox.Show("The Business Entity needs the tags T, price_max, price_step, q_0, k, unit_cost, a_q and b_q.");
+                }
             }
         }
 
@@ -472,7 +476,7 @@ namespace RAMIToolbox.Logic
                 csv.AppendLine(newLine);
             }
 
-            File.WriteAllText(@"C:\Users\user01\OneDrive - Example Org\Desktop\\test.csv", csv.ToString());
+            File.WriteAllText(Desktop("test.csv"), csv.ToString());
         }
         void findGroups(ref List<int> groups, Package selectedElement)
         {
@@ -540,7 +544,7 @@ namespace RAMIToolbox.Logic
             entityArray.Append("], [");
             for (dl = group2; dl < group2+group1; dl++)
             {
-                processArray.Append(", 1");
+                processArray.Append(dl == 0 ? "1" : ", 1");
                 if (dl == group2)
                 {
                     entityArray.Append(dl.ToString());
@@ -553,7 +557,7 @@ namespace RAMIToolbox.Logic
             entityArray.Append("], [");
             for (dl = group1+group2; dl < group2 + group1+ group3; dl++)
             {
-                processArray.Append(", 3");
+                processArray.Append(dl == 0 ? "3" : ", 3");
                 if (dl == group2 + group1)
                 {
                     entityArray.Append(dl.ToString());
@@ -566,14 +570,16 @@ namespace RAMIToolbox.Logic
             processArray.Append("]");
             entityArray.Append("]");
 
-            string text = File.ReadAllText(@"C:\Users\user01\OneDrive - Example Org\Desktop\\initialize_env.py");
+            // The placeholders are kept in a template copy made on the first run, so every run
+            // fills them from the current model.
+            if (!File.Exists(Desktop("initialize_env.template.py")))
+                File.Copy(Desktop("initialize_env.py"), Desktop("initialize_env.template.py"));
+            string text = File.ReadAllText(Desktop("initialize_env.template.py"));
             // Groups other than 1 to 3 still count in groups.Count but appear in neither array.
             text = text.Replace("CREATEACTUALNUMBER", groups.Count.ToString());
-            // The file is rewritten in place, so the placeholders are only present for the first
-            // run.
             text = text.Replace("CREATEORDERCOUNT", entityArray.ToString());
             text = text.Replace("CREATENUMBEROFGROUPS", processArray.ToString());
-            File.WriteAllText(@"C:\Users\user01\OneDrive - Example Org\Desktop\\initialize_env.py", text);
+            File.WriteAllText(Desktop("initialize_env.py"), text);
         }
 
         private static string ReadValueFromXML(XPathDocument doc, XPathNavigator nav, string pstrValueToRead)
@@ -603,7 +609,7 @@ namespace RAMIToolbox.Logic
             {
 
                 /// Read the File in XmlTextReader
-                XmlTextReader xtrDoc = new XmlTextReader(@"C:\Users\user01\OneDrive - Example Org\Desktop\\Settings.xml");
+                XmlTextReader xtrDoc = new XmlTextReader(Desktop("Settings.xml"));
                 // A null resolver stops the reader from fetching external DTDs or entities.
                 xtrDoc.XmlResolver = null;
 
@@ -642,7 +648,7 @@ namespace RAMIToolbox.Logic
                 }
 
                 /// Save the Node
-                xdDoc.Save(@"C:\Users\user01\OneDrive - Example Org\Desktop\\Settings.xml");
+                xdDoc.Save(Desktop("Settings.xml"));
 
                 return true;
             }
@@ -680,21 +686,22 @@ namespace RAMIToolbox.Logic
             Package selectedElement = Repository.GetContextObject();
             List<Element> maintenances = new List<Element>();
             findMaintenance(ref maintenances, selectedElement);
-            XPathDocument doc = new XPathDocument(@"C:\Users\user01\OneDrive - Example Org\Desktop\\Settings.xml");
+            XPathDocument doc = new XPathDocument(Desktop("Settings.xml"));
             XPathNavigator nav = doc.CreateNavigator();
             // Only the first element found is used. An empty list throws
             // ArgumentOutOfRangeException.
+            bool exported = true;
             foreach (Connector c in maintenances[0].Connectors)
             {
                 foreach (TaggedValue t in Repository.GetElementByID(c.SupplierID).TaggedValues)
                 {
-                    // Each call reloads and saves the settings file, and a failed write is not
-                    // reported.
-                    WriteValueTOXML(t.Name, t.Value);
+                    // Each call reloads and saves the settings file. A failed write is reported
+                    // below.
+                    exported &= WriteValueTOXML(t.Name, t.Value);
                 }
             }
             
-            System.Windows.MessageBox.Show("Paramters exported!");
+            System.Windows.MessageBox.Show(exported ? "Paramters exported!" : "Not all paramters could be exported!");
 
         }
         void OnSearchComponent(string parameter)
@@ -797,18 +804,22 @@ namespace RAMIToolbox.Logic
                     }
 
                     // Picks the speed closest to the requested rpm. On a tie, the first in
-                    // dictionary order wins. An empty set gives a default pair with a null key,
-                    // and the indexer below then throws.
+                    // dictionary order wins. An empty set gives a default pair with a null key.
                     KeyValuePair <string, int> closestspeed = speeds.OrderBy(e => Math.Abs(e.Value - rotation)).FirstOrDefault();
                     Connector c = null;
-                    // The last "trace" connector wins. If there is none, c stays null and the
-                    // supplier lookup throws.
+                    // The last "trace" connector wins.
                     foreach(Connector con in el.Connectors)
                     {
                         if(con.Stereotype == "trace")
                         {
                             c = con;
                         }
+                    }
+                    // Without a trace connector or a motor within the power, nothing is changed.
+                    if (c == null || closestspeed.Key == null)
+                    {
+                        Logger.Error($"!! {Info.GetCurrentMethod()}: no trace connector or no motor within the power for {el.Name} !!");
+                        return;
                     }
                     Element new_el = Repository.GetElementByID(c.SupplierID);
                     new_el.Name = closestspeed.Key;
@@ -819,7 +830,7 @@ namespace RAMIToolbox.Logic
                     tagval.Update();
                     new_el.TaggedValues.Refresh();
                     tagval = new_el.TaggedValues.GetByName("Power max (kW)");
-                    tagval.Value = powers[closestspeed.Key].ToString();
+                    tagval.Value = powers[closestspeed.Key].ToString(provider);
                     tagval.Update();
                     new_el.TaggedValues.Refresh();
                     tagval = new_el.TaggedValues.GetByName("Height");

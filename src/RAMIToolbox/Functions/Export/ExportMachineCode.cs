@@ -43,9 +43,10 @@ namespace RAMIToolbox.Functions.Export
                 {
                     // The match is ordinal and case-sensitive. The first block holding the tag
                     // wins, so a duplicate tag on a later block is ignored.
+                    // A value holding a comma is quoted, as CSV does, so it stays one field.
                     if(value.Name.Equals(_tag))
                     {
-                        return value.Value + ", ";
+                        return (value.Value.Contains(",") ? "\"" + value.Value.Replace("\"", "\"\"") + "\"" : value.Value) + ", ";
                     }
                 }
             }
