@@ -664,9 +664,8 @@ namespace RAMIToolbox.Logic
             foreach (Element e in selectedElement.Elements)
             {
                 if (e.Stereotype == "Machine" || e.Stereotype == "Process")
-                    foreach (var e2 in e.TaggedValues)
+                    foreach (TaggedValue t in e.TaggedValues)
                     {
-                        TaggedValue t = (TaggedValue)e2;
                         // An element is added once for every tag named "PA" it has.
                         if (t.Name == "PA")
                         {
