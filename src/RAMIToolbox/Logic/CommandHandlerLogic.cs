@@ -112,10 +112,10 @@ namespace RAMIToolbox.Logic
             // project as closed.
             try
             {
-                var test = Toolbox.AddIn.App.Repository.Models;
+                _ = Toolbox.AddIn.App.Repository.Models;
                 return IsRepositoryOpen;
             }
-            catch (Exception e)
+            catch
             {
                 return false;
             }
